@@ -1051,6 +1051,7 @@ public class WorldManager : MonoBehaviour {
 
 	IEnumerator DelayedNPCRemove(){
 		yield return new WaitForSeconds (8f);
+		npcObject.SetActive (false);
 	}
 
 	void InitialiseEnding(){
