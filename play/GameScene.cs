@@ -9,10 +9,10 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public class GameScene {
-	public static readonly string[] soundNames = { "Hi1", "Hi2", "Hi3", "Hi4", "Bye1", "Bye2", "Bye3", "Bye4", "Move", "Teleport", "TaskGet", "TaskComplete", "TaskFailed" };
+	static readonly string[] soundNames = { "Hi1", "Hi2", "Hi3", "Hi4", "Bye1", "Bye2", "Bye3", "Bye4", "Move", "Teleport", "TaskGet", "TaskComplete", "TaskFailed" };
 	static readonly string[] compassNames = { "Mind", "Night", "Heart", "Day" };
 
-	public readonly Scene scene = new Scene ();
+	readonly Scene scene = new Scene ();
 	public readonly AudioManager audio;
 	public readonly AudioSource[] audioSources;
 	public readonly WorldManager world;
@@ -142,11 +142,11 @@ public class GameScene {
 		return buttons;
 	}
 
-	bool Shown (string fieldName) {
+	public bool Shown (string fieldName) {
 		return Get<GameObject> (fieldName).activeSelf;
 	}
 
-	string Text (string fieldName) {
+	public string Text (string fieldName) {
 		return Get<Text> (fieldName).text;
 	}
 

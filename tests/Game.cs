@@ -3,46 +3,45 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 //Input's axes and AudioManager.audioManager are shared by every scene.
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
-class Game {
+class Game : GameScene {
 	const float frame = 1f / 60f;
-	public readonly GameScene scene = new GameScene ();
 
 	public Game (bool started = true) {
-		scene.Awake ();
+		Awake ();
 		if (started) {
-			Type ("start");
+			Enter ("start");
 			Run (1f);
 		}
 	}
 
 	public void Run (float seconds) {
 		for (float t = 0; t < seconds; t += frame) {
-			scene.Step (frame);
+			Step (frame);
 		}
 	}
 
-	public void Type (string line) {
-		Assert.Null (scene.Type (line));
+	//A line that the player takes.
+	public void Enter (string line) {
+		Assert.Null (Type (line));
 	}
 
 	//Each key held for a frame, then the frames until its move is over.
 	public void Move (string keys) {
 		foreach (char key in keys) {
-			Type (key.ToString ());
+			Enter (key.ToString ());
 			Settle ();
 		}
 	}
 
 	public void Settle () {
-		scene.Step (frame);
-		while (scene.world.updating) {
-			scene.Step (frame);
+		Step (frame);
+		while (world.updating) {
+			Step (frame);
 		}
 	}
 
@@ -59,23 +58,15 @@ class Game {
 		}
 	}
 
-	public string Text (string fieldName) {
-		return scene.Get<Text> (fieldName).text;
-	}
-
-	public bool Shown (string fieldName) {
-		return scene.Get<GameObject> (fieldName).activeSelf;
-	}
-
 	public List<string> Sounds () {
-		return scene.audioSources [0].played.Select (clip => clip.name).ToList ();
+		return audioSources [0].played.Select (clip => clip.name).ToList ();
 	}
 
 	public T Field<T> (string fieldName) {
-		return (T)typeof (WorldManager).GetField (fieldName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (scene.world);
+		return (T)typeof (WorldManager).GetField (fieldName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (world);
 	}
 
 	public void SetField (string fieldName, object value) {
-		typeof (WorldManager).GetField (fieldName, BindingFlags.Instance | BindingFlags.NonPublic).SetValue (scene.world, value);
+		typeof (WorldManager).GetField (fieldName, BindingFlags.Instance | BindingFlags.NonPublic).SetValue (world, value);
 	}
 }

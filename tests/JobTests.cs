@@ -14,7 +14,7 @@ public class JobTests {
 		Assert.Equal ("Threshold of Entropy", game.Text ("titleText"));
 		Assert.Equal ("Find Another Traveler!", game.Text ("taskTitle"));
 		game.Move ("w");
-		game.Type ("start");
+		game.Enter ("start");
 		Assert.False (game.Shown ("titleScreen"));
 		game.Run (0.9f);
 		game.Move ("w");
@@ -27,15 +27,15 @@ public class JobTests {
 	[Fact]
 	public void WalkChangesRoomColourAndCompassAfterTheTransition () {
 		Game game = new Game ();
-		game.Type ("w");
-		game.scene.Step (1f / 60f);
+		game.Enter ("w");
+		game.Step (1f / 60f);
 		Assert.Equal ("Threshold of Entropy", game.Text ("titleText"));
 		game.Settle ();
 		Assert.Equal ("Courtly Gardens", game.Text ("titleText"));
 		Assert.StartsWith ("The gravel crunches underfoot", game.Text ("roomText"));
-		Assert.Equal (new Color (195f / 255f, 210f / 255f, 240f / 255f), game.scene.Get<Image> ("bgImage").color);
-		List<Sprite> circles = game.scene.List<Sprite> ("circleImages");
-		Assert.Equal (new[] { circles [1], circles [0], circles [0], circles [0] }, game.scene.List<Image> ("compassPoints").Select (point => point.sprite));
+		Assert.Equal (new Color (195f / 255f, 210f / 255f, 240f / 255f), game.Get<Image> ("bgImage").color);
+		List<Sprite> circles = game.List<Sprite> ("circleImages");
+		Assert.Equal (new[] { circles [1], circles [0], circles [0], circles [0] }, game.List<Image> ("compassPoints").Select (point => point.sprite));
 		Assert.Equal (new[] { "Move" }, game.Sounds ());
 	}
 
@@ -47,16 +47,16 @@ public class JobTests {
 		Assert.Equal ("The Friend", game.Text ("npcTitle"));
 		Assert.Equal ("Hey, good to see you again, friend. How have you been?", game.Text ("npcText"));
 		Assert.Contains ("Hi2", game.Sounds ());
-		Assert.True (game.scene.List<GameObject> ("charFollowTokens") [2].activeSelf);
+		Assert.True (game.List<GameObject> ("charFollowTokens") [2].activeSelf);
 		Assert.True (game.Shown ("companionTitle"));
-		Assert.False (game.scene.List<RectTransform> ("charDirnTokens") [2].gameObject.activeSelf);
-		Assert.Same (game.scene.List<Sprite> ("npcSprites") [2], game.scene.List<Image> ("charFollowImages") [2].sprite);
+		Assert.False (game.List<RectTransform> ("charDirnTokens") [2].gameObject.activeSelf);
+		Assert.Same (game.List<Sprite> ("npcSprites") [2], game.List<Image> ("charFollowImages") [2].sprite);
 
 		//The Lover, four rooms Nightwards and one Heartwards, is pointed at.
 		game.Run (2f);
-		RectTransform lover = game.scene.List<RectTransform> ("charDirnTokens") [1];
+		RectTransform lover = game.List<RectTransform> ("charDirnTokens") [1];
 		Assert.Equal (new Vector2 (242f, -60f), lover.anchoredPosition);
-		Assert.InRange (game.scene.List<RectTransform> ("charArrowTransforms") [1].localRotation.eulerAngles.z, 300.5f, 301.5f);
+		Assert.InRange (game.List<RectTransform> ("charArrowTransforms") [1].localRotation.eulerAngles.z, 300.5f, 301.5f);
 
 		game.Run (5.5f);
 		Assert.True (game.Shown ("npcObject"));
@@ -68,11 +68,11 @@ public class JobTests {
 	public void LeavingACompanionShowsItsPartingLine () {
 		Game game = new Game ();
 		game.Move ("saa");
-		game.Type ("leave 2");
+		game.Enter ("leave 2");
 		Assert.Equal ("Sure, fine, do your own thing. No problem.", game.Text ("npcText"));
-		Assert.False (game.scene.List<GameObject> ("charFollowTokens") [2].activeSelf);
-		Assert.False (game.scene.List<GameObject> ("charLeaveTokens") [2].activeSelf);
-		Assert.True (game.scene.List<RectTransform> ("charDirnTokens") [2].gameObject.activeSelf);
+		Assert.False (game.List<GameObject> ("charFollowTokens") [2].activeSelf);
+		Assert.False (game.List<GameObject> ("charLeaveTokens") [2].activeSelf);
+		Assert.True (game.List<RectTransform> ("charDirnTokens") [2].gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -80,15 +80,15 @@ public class JobTests {
 		Game game = new Game ();
 		game.Opening ();
 		Assert.Equal ("A Triangle!", game.Text ("taskTitle"));
-		List<GameObject> teleports = game.scene.List<GameObject> ("charTeleportTokens");
+		List<GameObject> teleports = game.List<GameObject> ("charTeleportTokens");
 		Assert.Equal (new[] { false, false, true, true }, teleports.Select (token => token.activeSelf));
-		Assert.NotNull (game.scene.Type ("teleport 1"));
+		Assert.NotNull (game.Type ("teleport 1"));
 
-		game.Type ("leave 3");
+		game.Enter ("leave 3");
 		game.Move ("d");
 		Assert.Equal ("Sunrise", game.Text ("titleText"));
 		game.Run (0.2f);
-		game.Type ("teleport 3");
+		game.Enter ("teleport 3");
 		game.Settle ();
 		Assert.Equal ("Rainforest", game.Text ("titleText"));
 		Assert.Equal ("The Friend", game.Text ("npcTitle"));
@@ -100,8 +100,8 @@ public class JobTests {
 	public void TasksFollowEachOtherAndCompleteInTheirRoom () {
 		Game game = new Game ();
 		game.Opening ();
-		game.Type ("leave 2");
-		game.Type ("leave 3");
+		game.Enter ("leave 2");
+		game.Enter ("leave 3");
 		game.Move ("d");
 		Assert.Equal ("TaskComplete", game.Sounds ().Last ());
 		Assert.False (game.Shown ("taskObject"));
@@ -121,10 +121,10 @@ public class JobTests {
 	[Fact]
 	public void EndShowsThePlayedLifeTasksTheJudgmentAndWhereYouSettle () {
 		Game game = new Game ();
-		Assert.NotNull (game.scene.Type ("end"));
+		Assert.NotNull (game.Type ("end"));
 		game.PlayToFinalTask ();
 		Assert.Equal ("Find Your Own Peace!", game.Text ("taskTitle"));
-		game.Type ("end");
+		game.Enter ("end");
 		Assert.True (game.Shown ("endscreen"));
 		string endText = game.Text ("endText");
 		Assert.StartsWith ("Even the most restless of minds needs some peace eventually.", endText);
@@ -139,14 +139,14 @@ public class JobTests {
 	public void RestartPutsWorldCharactersLinksAndTasksBack () {
 		Game game = new Game ();
 		game.PlayToFinalTask ();
-		game.Type ("end");
-		game.Type ("restart");
+		game.Enter ("end");
+		game.Enter ("restart");
 		Assert.False (game.Shown ("endscreen"));
 		Assert.False (game.Shown ("endButton"));
 		Assert.Equal ("Threshold of Entropy", game.Text ("titleText"));
 		Assert.Equal ("Find Another Traveler!", game.Text ("taskTitle"));
-		Assert.DoesNotContain (game.scene.List<GameObject> ("charFollowTokens"), token => token.activeSelf);
-		Assert.DoesNotContain (game.scene.List<GameObject> ("charTeleportTokens"), token => token.activeSelf);
+		Assert.DoesNotContain (game.List<GameObject> ("charFollowTokens"), token => token.activeSelf);
+		Assert.DoesNotContain (game.List<GameObject> ("charTeleportTokens"), token => token.activeSelf);
 		List<Task> tasks = game.Field<List<Task>> ("taskList");
 		Assert.DoesNotContain (tasks, task => task.success);
 		Assert.Equal (13, tasks.Count (task => task.played));
@@ -154,26 +154,26 @@ public class JobTests {
 		//The Friend is back at its start, with no link left: it follows alone.
 		game.Move ("saa");
 		Assert.Equal ("Hey, good to see you again, friend. How have you been?", game.Text ("npcText"));
-		Assert.DoesNotContain (game.scene.List<GameObject> ("charTeleportTokens"), token => token.activeSelf);
+		Assert.DoesNotContain (game.List<GameObject> ("charTeleportTokens"), token => token.activeSelf);
 		Assert.Equal ("Connect Your Fellow Travelers!", game.Text ("taskTitle"));
 	}
 
 	[Fact]
 	public void QuitScreenStopsMovesUntilNoAndYesQuits () {
 		Game game = new Game ();
-		game.Type ("quit");
+		game.Enter ("quit");
 		Assert.True (game.Shown ("quitScreen"));
 		game.Move ("w");
 		Assert.Equal ("Threshold of Entropy", game.Text ("titleText"));
-		game.Type ("no");
+		game.Enter ("no");
 		game.Move ("w");
 		Assert.Equal ("Courtly Gardens", game.Text ("titleText"));
 
 		bool quit = false;
 		Action onQuit = () => quit = true;
 		Application.quitting += onQuit;
-		game.Type ("quit");
-		game.Type ("yes");
+		game.Enter ("quit");
+		game.Enter ("yes");
 		Application.quitting -= onQuit;
 		Assert.True (quit);
 	}
@@ -181,7 +181,7 @@ public class JobTests {
 	[Fact]
 	public void SoundPlaysByNameAtMostOnceATenthOfASecondUnlessItIgnoresTheCooldown () {
 		Game game = new Game ();
-		AudioManager audio = game.scene.audio;
+		AudioManager audio = game.audio;
 		audio.PlaySound ("TaskGet");
 		audio.PlaySound ("Move");
 		audio.PlaySound ("TaskFailed", 1f, true);

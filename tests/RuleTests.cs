@@ -21,8 +21,8 @@ public class RuleTests {
 	[Fact]
 	public void AMoveWhileOneIsUnderWayIsIgnored () {
 		Game game = new Game ();
-		game.Type ("w");
-		game.scene.Step (1f / 60f);
+		game.Enter ("w");
+		game.Step (1f / 60f);
 		game.Move ("d");
 		Assert.Equal ("Courtly Gardens", game.Text ("titleText"));
 		Assert.Equal (new[] { "Move" }, game.Sounds ());
@@ -34,7 +34,7 @@ public class RuleTests {
 		game.Move ("saaddd");
 		Assert.Equal ("Alright, if you'd rather be alone...", game.Text ("npcText"));
 		Assert.Equal ("Bye2", game.Sounds ().Last ());
-		Assert.False (game.scene.List<GameObject> ("charFollowTokens") [2].activeSelf);
+		Assert.False (game.List<GameObject> ("charFollowTokens") [2].activeSelf);
 	}
 
 	[Fact]
@@ -44,7 +44,7 @@ public class RuleTests {
 		game.Run (5f);
 		game.Move ("ww");
 		Assert.Equal ("You're getting all nerdy again. See ya later.", game.Text ("npcText"));
-		Assert.False (game.scene.List<GameObject> ("charFollowTokens") [2].activeSelf);
+		Assert.False (game.List<GameObject> ("charFollowTokens") [2].activeSelf);
 		game.Run (3f);
 		Assert.True (game.Shown ("npcObject"));
 		game.Run (5.5f);
@@ -55,20 +55,20 @@ public class RuleTests {
 	public void CharacterGoesBackToItsStartAfterEightMovesAway () {
 		Game game = new Game ();
 		game.Move ("saaw");
-		game.Type ("leave 2");
+		game.Enter ("leave 2");
 		game.Move ("dddaasa");
 		Assert.Equal ("Encore", game.Text ("titleText"));
-		Assert.False (game.scene.List<GameObject> ("charFollowTokens") [2].activeSelf);
+		Assert.False (game.List<GameObject> ("charFollowTokens") [2].activeSelf);
 		game.Move ("da");
-		Assert.True (game.scene.List<GameObject> ("charFollowTokens") [2].activeSelf);
+		Assert.True (game.List<GameObject> ("charFollowTokens") [2].activeSelf);
 	}
 
 	[Fact]
 	public void TimedTaskFailsWhenItsTurnsRunOutAndTheNextStartsAfterItsGap () {
 		Game game = new Game ();
 		game.Opening ();
-		game.Type ("leave 2");
-		game.Type ("leave 3");
+		game.Enter ("leave 2");
+		game.Enter ("leave 3");
 		game.Move ("d" + "dada");
 		Assert.Equal ("Nightwards!", game.Text ("taskTitle"));
 		game.Move ("dadadad");
@@ -109,7 +109,7 @@ public class RuleTests {
 			foreach (Task task in tasks) {
 				task.success = !task.played || played.IndexOf (task) < judgmentBySuccesses [row, 0];
 			}
-			game.scene.world.EndGame ();
+			game.world.EndGame ();
 			Assert.Contains ("\n" + judgments [judgmentBySuccesses [row, 1]] + "\n", game.Text ("endText"));
 		}
 	}
@@ -122,7 +122,7 @@ public class RuleTests {
 		for (int row = 0; row < settlingByRoom.GetLength (0); row++) {
 			game.SetField ("vertVar", settlingByRoom [row, 0]);
 			game.SetField ("horzVar", settlingByRoom [row, 1]);
-			game.scene.world.EndGame ();
+			game.world.EndGame ();
 			Assert.EndsWith ("you finally settled" + settling [settlingByRoom [row, 2]], game.Text ("endText"));
 		}
 	}
@@ -130,12 +130,12 @@ public class RuleTests {
 	[Fact]
 	public void SwapMusicPlaysTheNewClipOrOnlyStops () {
 		Game game = new Game ();
-		AudioSource music = game.scene.audioSources [1];
+		AudioSource music = game.audioSources [1];
 		AudioClip song = new AudioClip { name = "Song" };
-		game.scene.audio.SwapMusic (song);
+		game.audio.SwapMusic (song);
 		Assert.Same (song, music.clip);
 		Assert.True (music.isPlaying);
-		game.scene.audio.SwapMusic ();
+		game.audio.SwapMusic ();
 		Assert.False (music.isPlaying);
 	}
 }

@@ -33,7 +33,6 @@ namespace UnityEngine {
 
 		public Component AddComponent (Type componentType) {
 			Component component = (Component)Activator.CreateInstance (componentType);
-			component.name = name;
 			component.gameObject = this;
 			components.Add (component);
 			return component;
