@@ -23,7 +23,7 @@ namespace UnityEngine {
 		}
 	}
 
-	// Only rotations about z are made here, so a rotation is kept as its Euler angles, each in [0, 360).
+	//Only rotations about z are made here, so a rotation is kept as its Euler angles, each in [0, 360).
 	public struct Quaternion {
 		public Vector3 eulerAngles { get; private set; }
 
@@ -86,7 +86,7 @@ namespace UnityEngine {
 	public static class Random {
 		static readonly System.Random random = new System.Random ();
 
-		// An int from minInclusive up to maxExclusive, the upper bound left out.
+		//An int from minInclusive up to maxExclusive, the upper bound left out.
 		public static int Range (int minInclusive, int maxExclusive) {
 			return random.Next (minInclusive, maxExclusive);
 		}

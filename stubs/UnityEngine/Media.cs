@@ -21,7 +21,7 @@ namespace UnityEngine {
 	}
 
 	public class Animator : Component {
-		// The length of the clip that a trigger plays, which the scene may set.
+		//The length of the clip that a trigger plays, which the scene may set.
 		public float clipLength = 0.3f;
 
 		public void SetTrigger (string name) {
@@ -38,7 +38,7 @@ namespace UnityEngine {
 
 	public class AudioSource : Component {
 		public AudioClip clip;
-		// There is no sound device: each clip played is kept here, for the host to show.
+		//There is no sound device: each clip played is kept here, for the host to show.
 		public readonly List<AudioClip> played = new List<AudioClip> ();
 
 		public bool isPlaying { get; private set; }
@@ -64,7 +64,7 @@ namespace UnityEngine {
 			return axes.TryGetValue (axisName, out float value) ? value : 0f;
 		}
 
-		// What the keys give the named axis, as the host feeds it in.
+		//What the keys give the named axis, as the host feeds it in.
 		public static void SetAxis (string axisName, float value) {
 			axes [axisName] = value;
 		}

@@ -84,7 +84,7 @@ namespace UnityEngine {
 			return coroutine;
 		}
 
-		// The coroutines still waiting at the start of a frame, their waits shortened by the time that passed.
+		//The coroutines still waiting at the start of a frame, their waits shortened by the time that passed.
 		internal List<Coroutine> Waiting (double deltaTime) {
 			coroutines.RemoveAll (coroutine => coroutine.over);
 			foreach (Coroutine coroutine in coroutines) {
@@ -105,7 +105,7 @@ namespace UnityEngine {
 			this.methodName = methodName;
 		}
 
-		// Runs the routine, once its wait is over, up to its next yield: null waits for the next frame, WaitForSeconds for its time.
+		//Runs the routine, once its wait is over, up to its next yield: null waits for the next frame, WaitForSeconds for its time.
 		internal void Resume () {
 			if (over || wait > 1e-6) {
 				return;

@@ -14,14 +14,14 @@ namespace UnityEngine {
 			return gameObject;
 		}
 
-		// Awake once on every behaviour, in the order they were added.
+		//Awake once on every behaviour, in the order they were added.
 		public void Awake () {
 			foreach (MonoBehaviour behaviour in Behaviours ()) {
 				Send (behaviour, "Awake");
 			}
 		}
 
-		// One frame that took deltaTime seconds: Update on every behaviour, then the coroutines whose wait is over.
+		//One frame that took deltaTime seconds: Update on every behaviour, then the coroutines whose wait is over.
 		public void Step (float deltaTime) {
 			List<MonoBehaviour> behaviours = Behaviours ();
 			List<Coroutine> waiting = behaviours.SelectMany (behaviour => behaviour.Waiting (deltaTime)).ToList ();
