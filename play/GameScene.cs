@@ -80,8 +80,12 @@ public class GameScene {
 
 	public void Awake () {
 		scene.Awake ();
-		IEnumerable<Character> characters = (IEnumerable<Character>)typeof (WorldManager).GetField ("characterList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (world);
-		characterTitles = characters.Select (character => character.title).ToList ();
+		characterTitles = Field<List<Character>> ("characterList").Select (character => character.title).ToList ();
+	}
+
+	//One of WorldManager's private fields.
+	public T Field<T> (string fieldName) {
+		return (T)typeof (WorldManager).GetField (fieldName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (world);
 	}
 
 	//One frame; a key is held for that frame only.

@@ -62,10 +62,6 @@ class Game : GameScene {
 		return audioSources [0].played.Select (clip => clip.name).ToList ();
 	}
 
-	public T Field<T> (string fieldName) {
-		return (T)typeof (WorldManager).GetField (fieldName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (world);
-	}
-
 	public void SetField (string fieldName, object value) {
 		typeof (WorldManager).GetField (fieldName, BindingFlags.Instance | BindingFlags.NonPublic).SetValue (world, value);
 	}
