@@ -28,7 +28,7 @@ public static class Program {
 		double settlingSince = 0;
 		Stopwatch clock = Stopwatch.StartNew ();
 		double lastFrame = 0;
-		while (!quit && !typed.IsCompleted) {
+		while (!quit) {
 			if (typed.TryTake (out string line)) {
 				string answer = game.Type (line);
 				if (answer != null) {
@@ -59,6 +59,10 @@ public static class Program {
 				}
 				Console.WriteLine ();
 				shown = screen;
+			}
+			//Once the input has ended, the player ends when the screen it printed last has stayed the same for a moment.
+			if (typed.IsCompleted && now - settlingSince >= 0.2 && screen.SequenceEqual (shown)) {
+				break;
 			}
 		}
 		return 0;

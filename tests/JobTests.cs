@@ -1,6 +1,7 @@
 // One test for each job in the game's list of jobs.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,6 +23,15 @@ public class JobTests {
 		game.Run (0.15f);
 		game.Move ("w");
 		Assert.Equal ("Courtly Gardens", game.Text ("titleText"));
+
+		//The player, given lines that end at once, still prints the screen they lead to.
+		TextWriter output = Console.Out;
+		StringWriter printed = new StringWriter ();
+		Console.SetIn (new StringReader ("start\n"));
+		Console.SetOut (printed);
+		Assert.Equal (0, Program.Main ());
+		Console.SetOut (output);
+		Assert.Contains ("Buttons: quit\n", printed.ToString ());
 	}
 
 	[Fact]
