@@ -95,6 +95,11 @@ public class GameScene {
 		Input.SetAxis ("Horizontal", 0f);
 	}
 
+	//Whether a coroutine of the game has yet to finish.
+	public bool Running () {
+		return scene.Running ();
+	}
+
 	//A typed line: a key, or a click on a shown button. Anything else is answered with what can be typed now.
 	public string Type (string line) {
 		line = line.Trim ();

@@ -60,8 +60,8 @@ public static class Program {
 				Console.WriteLine ();
 				shown = screen;
 			}
-			//Once the input has ended, the player ends when the screen it printed last has stayed the same for a moment.
-			if (typed.IsCompleted && now - settlingSince >= 0.2 && screen.SequenceEqual (shown)) {
+			//Once the input has ended, the player ends when no coroutine is left to change the screen, and it has printed it.
+			if (typed.IsCompleted && !game.Running () && screen.SequenceEqual (shown)) {
 				break;
 			}
 		}

@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -24,14 +26,22 @@ public class JobTests {
 		game.Move ("w");
 		Assert.Equal ("Courtly Gardens", game.Text ("titleText"));
 
-		//The player, given lines that end at once, still prints the screen they lead to.
+		//The player, its input ending right after a move, still prints the room that the move leads to.
+		AnonymousPipeServerStream pipe = new AnonymousPipeServerStream (PipeDirection.Out);
+		Console.SetIn (new StreamReader (new AnonymousPipeClientStream (PipeDirection.In, pipe.ClientSafePipeHandle)));
+		StreamWriter typing = new StreamWriter (pipe) { AutoFlush = true };
+		new Thread (() => {
+			typing.WriteLine ("start");
+			Thread.Sleep (1500);
+			typing.WriteLine ("w");
+			typing.Dispose ();
+		}).Start ();
 		TextWriter output = Console.Out;
 		StringWriter printed = new StringWriter ();
-		Console.SetIn (new StringReader ("start\n"));
 		Console.SetOut (printed);
 		Assert.Equal (0, Program.Main ());
 		Console.SetOut (output);
-		Assert.Contains ("Buttons: quit\n", printed.ToString ());
+		Assert.Contains ("Room: Courtly Gardens", printed.ToString ());
 	}
 
 	[Fact]

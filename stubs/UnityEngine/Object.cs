@@ -52,7 +52,7 @@ namespace UnityEngine {
 	}
 
 	public class MonoBehaviour : Component {
-		readonly List<Coroutine> coroutines = new List<Coroutine> ();
+		internal readonly List<Coroutine> coroutines = new List<Coroutine> ();
 
 		public Coroutine StartCoroutine (IEnumerator routine) {
 			return Start (routine, null);

@@ -33,6 +33,11 @@ namespace UnityEngine {
 			}
 		}
 
+		//Whether a coroutine has yet to finish.
+		public bool Running () {
+			return Behaviours ().Any (behaviour => behaviour.coroutines.Exists (coroutine => !coroutine.over));
+		}
+
 		List<MonoBehaviour> Behaviours () {
 			return objects.SelectMany (gameObject => gameObject.GetComponents<MonoBehaviour> ()).ToList ();
 		}
