@@ -422,11 +422,11 @@ public class WorldManager : MonoBehaviour {
 
 		//Find a friend
 
-		Task freindTask = new Task (0, 0);
-		freindTask.friend = true;
-		freindTask.title = "Find Another Traveler!";
-		freindTask.taskText = "You finally reached a balance in your life, but you are without company. Follow your Heart or Mind, Day or Night, and find someone.";
-		taskList.Add (freindTask);
+		Task friendTask = new Task (0, 0);
+		friendTask.friend = true;
+		friendTask.title = "Find Another Traveler!";
+		friendTask.taskText = "You finally reached a balance in your life, but you are without company. Follow your Heart or Mind, Day or Night, and find someone.";
+		taskList.Add (friendTask);
 
 		Task linkTask = new Task (0, 0);
 		linkTask.link = true;
