@@ -309,36 +309,36 @@ public class WorldManager : MonoBehaviour {
 		//Illegitimate Child
 
 		int charIndex = 0;
-		Character wife = new Character(40, 3, 0, 3, 0, charFollowTokens[charIndex], charDirnTokens[charIndex], charArrowTransforms[charIndex], charFollowImages[charIndex]);
-		wife.title = "The Nemesis";
-		wife.pickupText = "You knew this was inevitable, as with all of your other mistakes.";
-		wife.partingText = "Do all the pathetic soul-searching you want. You still can't shake me.";
-		wife.partingTextX = "Yes, go hide in the crowd, get lost among the herd. I shall await here.";
-		wife.partingTextY = "Please, can we dispense with all that cheap sentimentality? I'm off.";
-		wife.teleportText.Add(string.Empty);
-		wife.teleportText.Add("You are alone and always will be. Alone in love, alone in hate, what's the difference?");
-		wife.teleportText.Add("Please, go bother one of your emo party animal friends, will you?");
-		wife.teleportText.Add("Like parent like child, generation after generation of accomplishing nothing.");
-		wife.hiSound = "Hi4";
-		wife.byeSound = "Bye4";
-		characterList.Add(wife);
+		Character nemesis = new Character(40, 3, 0, 3, 0, charFollowTokens[charIndex], charDirnTokens[charIndex], charArrowTransforms[charIndex], charFollowImages[charIndex]);
+		nemesis.title = "The Nemesis";
+		nemesis.pickupText = "You knew this was inevitable, as with all of your other mistakes.";
+		nemesis.partingText = "Do all the pathetic soul-searching you want. You still can't shake me.";
+		nemesis.partingTextX = "Yes, go hide in the crowd, get lost among the herd. I shall await here.";
+		nemesis.partingTextY = "Please, can we dispense with all that cheap sentimentality? I'm off.";
+		nemesis.teleportText.Add(string.Empty);
+		nemesis.teleportText.Add("You are alone and always will be. Alone in love, alone in hate, what's the difference?");
+		nemesis.teleportText.Add("Please, go bother one of your emo party animal friends, will you?");
+		nemesis.teleportText.Add("Like parent like child, generation after generation of accomplishing nothing.");
+		nemesis.hiSound = "Hi4";
+		nemesis.byeSound = "Bye4";
+		characterList.Add(nemesis);
 
 		//Lowercase Lover
 
 		charIndex ++;
-		Character bftBase = new Character(12, 3, 0, 0, 3, charFollowTokens[charIndex], charDirnTokens[charIndex], charArrowTransforms[charIndex], charFollowImages[charIndex]);
-		bftBase.title = "The Lover";
-		bftBase.pickupText = "Did you miss me, love?";
-		bftBase.partingText = "I should have seen it coming. I hope we can still be friends...";
-		bftBase.partingTextX = "I thought we were going to be alone. Well, go on then, don't be late.";
-		bftBase.partingTextY = "Why is it so hard to talk about feelings with you?";
-		bftBase.teleportText.Add("This is not who you are, love. I hate it when you act that way.");
-		bftBase.teleportText.Add(string.Empty);
-		bftBase.teleportText.Add("I never had a problem introducing you to my friends.");
-		bftBase.teleportText.Add("You know, you remind me of your parents with that attitude of yours...");
-		bftBase.hiSound = "Hi1";
-		bftBase.byeSound = "Bye1";
-		characterList.Add(bftBase);
+		Character lover = new Character(12, 3, 0, 0, 3, charFollowTokens[charIndex], charDirnTokens[charIndex], charArrowTransforms[charIndex], charFollowImages[charIndex]);
+		lover.title = "The Lover";
+		lover.pickupText = "Did you miss me, love?";
+		lover.partingText = "I should have seen it coming. I hope we can still be friends...";
+		lover.partingTextX = "I thought we were going to be alone. Well, go on then, don't be late.";
+		lover.partingTextY = "Why is it so hard to talk about feelings with you?";
+		lover.teleportText.Add("This is not who you are, love. I hate it when you act that way.");
+		lover.teleportText.Add(string.Empty);
+		lover.teleportText.Add("I never had a problem introducing you to my friends.");
+		lover.teleportText.Add("You know, you remind me of your parents with that attitude of yours...");
+		lover.hiSound = "Hi1";
+		lover.byeSound = "Bye1";
+		characterList.Add(lover);
 
 		//The Friendly Partner
 
