@@ -980,11 +980,8 @@ public class WorldManager : MonoBehaviour {
 
 	void UpdateText(){
 		if (vertVar < vertMax && vertVar>=0 && horzVar<horzMax && horzVar>=0) {
-			string tempRoomText = roomStringList [vertVar * horzMax + horzVar];
-			string tempTitleText = roomTitleList [vertVar * horzMax + horzVar];
-
-			roomText.text = tempRoomText;
-			titleText.text = tempTitleText;
+			roomText.text = roomStringList [vertVar * horzMax + horzVar];
+			titleText.text = roomTitleList [vertVar * horzMax + horzVar];
 		} else {
 			roomText.text = string.Empty;
 			titleText.text = string.Empty;
