@@ -1173,7 +1173,7 @@ public class WorldManager : MonoBehaviour {
 		for (int i = 0; i < characterList.Count; i++) {
 			Character theChar = characterList[i];
 			theChar.currentLocation = theChar.startingLocation;
-			theChar.turnsToStart = 8;
+			theChar.turnsToStart = maxToStart;
 			theChar.dirnImage.sprite = ambiguousPortrait;
 			theChar.followToken.SetActive (false);
 			CharFollow (theChar, false, i);
